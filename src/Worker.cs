@@ -289,7 +289,8 @@ namespace RalleLor.Profiler.FTPOS
 
         /// <summary>
         /// Creates the path one level at a time. A level that fails is ignored, and the later
-        /// levels are still tried.
+        /// levels are still tried. The empty first part of an absolute path such as /tmp/x
+        /// counts as a level, so the leading separator is kept.
         /// </summary>
         public void CreateDirectoryNew(string Path)
         {
@@ -298,12 +299,12 @@ namespace RalleLor.Profiler.FTPOS
                 string[] pathParts = Path.Split(ConfigHelper.Config.Seperator);
                 if (pathParts.Length > 0)
                 {
-                    string currentPath = "";
+                    string currentPath = null;
                     foreach (string pathPart in pathParts)
                     {
                         try
                         {
-                            currentPath = (currentPath.Length > 0) ? (currentPath + ConfigHelper.Config.Seperator + pathPart) : pathPart;
+                            currentPath = (currentPath != null) ? (currentPath + ConfigHelper.Config.Seperator + pathPart) : pathPart;
                             if (!Directory.Exists(currentPath))
                             {
                                 Directory.CreateDirectory(currentPath);

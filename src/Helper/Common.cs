@@ -70,12 +70,12 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 string[] pathParts = Path.Split(ConfigHelper.Config.Seperator);
                 if (pathParts.Length > 0)
                 {
-                    string currentPath = "";
+                    string currentPath = null;
                     foreach (string pathPart in pathParts)
                     {
                         try
                         {
-                            currentPath = (currentPath.Length > 0) ? (currentPath + ConfigHelper.Config.Seperator + pathPart) : pathPart;
+                            currentPath = (currentPath != null) ? (currentPath + ConfigHelper.Config.Seperator + pathPart) : pathPart;
                             if (!Directory.Exists(currentPath))
                             {
                                 Directory.CreateDirectory(currentPath);

@@ -30,7 +30,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 // "Belroto/Profiler/VehicleImage".
                 ftpClientDownload = new FtpClient("ftp://" + host + "/", user, pass);
                 Common.WriteLog("Profiler Lane Connected:" + host, true, 0);
-                 string targetDir = ConfigHelper.Config.UploadPath + ConfigHelper.Config.Seperator + "Profiler";
+                 string targetDir = ConfigHelper.Config.Drive + ConfigHelper.Config.UploadPath + ConfigHelper.Config.Seperator + "Profiler";
                 CreateDirectory(targetDir);
                 // A new Thread is foreground by default. This loop never ends, so it keeps the
                 // process alive.
@@ -138,12 +138,12 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 String[] ArrPath = Path.Split(ConfigHelper.Config.Seperator);
                 if (ArrPath.Length != 0)
                 {
-                    String paths = "";
+                    String paths = null;
                     foreach (String Folder in ArrPath)
                     {
                         try
                         {
-                            paths = paths.Length > 0 ? paths + ConfigHelper.Config.Seperator + Folder : Folder;
+                            paths = paths != null ? paths + ConfigHelper.Config.Seperator + Folder : Folder;
                             if (!Directory.Exists(paths))
                             {
                                 Directory.CreateDirectory(paths);
