@@ -36,7 +36,7 @@ namespace RalleLor.Profiler.FTPOS
                 if (ConfigHelper.Config.IsServer == 0)
                 {
                     ftpClientDownload = new FtpClient($"ftp://{ConfigHelper.Config.DownSERVER}/", ConfigHelper.Config.DownFTPUID, ConfigHelper.Config.DownFTPPWD);
-                    ftpClientUpload = new FtpClient($"ftp://{ConfigHelper.Config.SERVER}/", "<FTP_USER>", "<FTP_PASSWORD>");
+                    ftpClientUpload = new FtpClient($"ftp://{ConfigHelper.Config.SERVER}/", ConfigHelper.Config.FTPUID, ConfigHelper.Config.FTPPWD);
 
                     // Only the base Profiler folder is created here. Per-lane subfolders are
                     // created on every pass in DownloadFile.
@@ -117,8 +117,9 @@ namespace RalleLor.Profiler.FTPOS
                     CreateDirectoryNew(_ImageSavePath);
 
                     string objUploadPath = $"{ConfigHelper.Config.UploadPath}/Profiler/{objLaneIDList[i].ToString()}";
-                    // This runs on every pass, so it meets folders that already exist.
-                    CreateFolderOnFTP(objUploadPath);
+                    // This runs on every pass, so it meets folders that already exist. The
+                    // LaneId level is the one each upload below goes into.
+                    CreateFolderOnFTP(objUploadPath + "/" + ConfigHelper.Config.LaneId);
                     ErrorLogInFile("DownloadFile==Path created" + objUploadPath, false);
 
 

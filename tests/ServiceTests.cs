@@ -42,5 +42,37 @@ namespace RalleLor.Profiler.FTPOS.Tests
             Assert.Contains("Profiler Get Lane..." + device.Address + ", Status=Success", log);
             Assert.Contains("Profiler Lane Connected:" + device.Address + ", Status=Success", log);
         }
+        [Fact]
+        public void LaneMode_uploads_each_file_under_its_LaneId_folder_and_deletes_it_on_the_device()
+        {
+            using var device = new FtpStandIn("device", "devpass");
+            using var upload = new FtpStandIn("uploader", "uppass");
+            byte[] a = RandomBytes(250000), b = RandomBytes(10), c = RandomBytes(1000), dotted = RandomBytes(5);
+            string aOnDevice = device.Put("Tollxpert/Profiler/VehicleImage/12/a.jpg", a);
+            string bOnDevice = device.Put("Tollxpert/Profiler/VehicleImage/12/b.jpg", b);
+            string cOnDevice = device.Put("Tollxpert/Profiler/VehicleImage/13/c.jpg", c);
+            string dottedOnDevice = device.Put("Tollxpert/Profiler/VehicleImage/x.jpg", dotted);
+            string uploaded = upload.Root + "/Upload/Profiler/";
+
+            string drive = NewTempFolder() + "/";
+            int service = StartService("--IsServer=0", "--Drive=" + drive, "--LaneId=5", "--TransferTime=1", "--UploadPath=Upload",
+                "--DownSERVER=" + device.Address, "--DownFTPUID=device", "--DownFTPPWD=devpass",
+                "--SERVER=" + upload.Address, "--FTPUID=uploader", "--FTPPWD=uppass");
+            try
+            {
+                WaitUntil(() => !File.Exists(aOnDevice) && !File.Exists(bOnDevice) && !File.Exists(cOnDevice), "the device's files to be moved");
+            }
+            finally
+            {
+                StopService(service);
+            }
+
+            Assert.Equal(a, File.ReadAllBytes(uploaded + "12/5/a.jpg"));
+            Assert.Equal(b, File.ReadAllBytes(uploaded + "12/5/b.jpg"));
+            Assert.Equal(c, File.ReadAllBytes(uploaded + "13/5/c.jpg"));
+            Assert.Equal(a, File.ReadAllBytes(drive + "TollXpert/Profiler/12/a.jpg"));
+            Assert.Equal(c, File.ReadAllBytes(drive + "TollXpert/Profiler/13/c.jpg"));
+            Assert.Equal(dotted, File.ReadAllBytes(dottedOnDevice));
+        }
     }
 }
