@@ -134,12 +134,14 @@ namespace RalleLor.Profiler.FTPOS
 
                                 ErrorLogInFile("DownloadFile==" + _ImageSavePath + ConfigHelper.Config.Seperator + TransDetailsDirectory[j], false);
 
-                                // Order matters here. The device copy is deleted only after both
-                                // download and upload return without throwing, so a failed file
-                                // stays on the device for the next pass.
-                                ftpClientDownload.download(objPath + "/" + TransDetailsDirectory[j], _ImageSavePath + ConfigHelper.Config.Seperator + TransDetailsDirectory[j]);
-                                ftpClientUpload.upload(objUploadPath + "/" + ConfigHelper.Config.LaneId + "/" + TransDetailsDirectory[j], _ImageSavePath + ConfigHelper.Config.Seperator + TransDetailsDirectory[j]);
-                                ftpClientDownload.delete($"{objPath}//{TransDetailsDirectory[j]}");
+                                // Order matters here. The device copy is deleted only after the
+                                // download succeeded and the upload reported no error, so a failed
+                                // file stays on the device for the next pass.
+                                if (ftpClientDownload.download(objPath + "/" + TransDetailsDirectory[j], _ImageSavePath + ConfigHelper.Config.Seperator + TransDetailsDirectory[j])
+                                    && ftpClientUpload.upload(objUploadPath + "/" + ConfigHelper.Config.LaneId + "/" + TransDetailsDirectory[j], _ImageSavePath + ConfigHelper.Config.Seperator + TransDetailsDirectory[j]) == "")
+                                {
+                                    ftpClientDownload.delete($"{objPath}//{TransDetailsDirectory[j]}");
+                                }
 
                             }
                             catch (Exception error)
@@ -277,7 +279,7 @@ namespace RalleLor.Profiler.FTPOS
             }
             String hostName = System.Net.Dns.GetHostName();
             fileStream = File.Open(filepath, FileMode.Append);
-            StreamWriter streamWriter = new StreamWriter(fileStream);
+            using StreamWriter streamWriter = new StreamWriter(fileStream);
             streamWriter.Write("-----------------------------------------------------------------------------------------------------------------------------");
             streamWriter.Write(Environment.NewLine);
             streamWriter.Write(Message + "--Date Time--" + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss.ffffff tt") + "-");

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
 using RalleLor.Profiler.FTPOS.Helper;
 using Xunit;
 using static RalleLor.Profiler.FTPOS.Tests.TestSupport;
@@ -61,6 +63,21 @@ namespace RalleLor.Profiler.FTPOS.Tests
         {
             using var session = NHibernateHelper.OpenSession();
             Assert.Equal(3L, System.Convert.ToInt64(session.CreateSQLQuery("SELECT COUNT(*) FROM ftpos_test").UniqueResult()));
+        }
+
+        [Fact]
+        public void A_session_factory_that_cannot_be_built_is_reported_with_its_cause()
+        {
+            // A fresh copy of the program, so that NHibernateHelper's static constructor runs again.
+            var assembly = new AssemblyLoadContext("fresh", true).LoadFromAssemblyPath(typeof(Worker).Assembly.Location);
+            var config = assembly.GetType(typeof(ConfigHelper.Config).FullName);
+            config.GetProperty("DbType").SetValue(null, System.Enum.ToObject(config.GetProperty("DbType").PropertyType, (int)ConfigHelper.DbConnectionType.MySql));
+            config.GetProperty("ServerConString").SetValue(null, ShippedDbConnection.Replace("Pwd=", "Pwd=wrong"));
+
+            var open = assembly.GetType(typeof(NHibernateHelper).FullName).GetMethod("OpenSession");
+            var error = Assert.Throws<TargetInvocationException>(() => open.Invoke(null, null)).InnerException;
+            Assert.IsType<System.TypeInitializationException>(error);
+            Assert.Contains("Access denied", error.InnerException.ToString());
         }
     }
 }

@@ -24,7 +24,7 @@ namespace RalleLor.Profiler.FTPOS.Tests
         }
 
         [Fact]
-        public void Failed_download_delete_and_createDirectory_report_it()
+        public void Failed_download_delete_createDirectory_and_upload_report_it_even_with_no_server()
         {
             using var server = new FtpStandIn("user", "secret");
             server.Put("Upload/old.jpg", new byte[] { 1 });
@@ -37,6 +37,23 @@ namespace RalleLor.Profiler.FTPOS.Tests
             Assert.StartsWith("550", client.createDirectory("/Upload"));
             Assert.Equal("", client.createDirectory("/Upload/12"));
             Assert.True(Directory.Exists(Path.Combine(server.Root, "Upload", "12")));
+
+            // With no server at all there is no response to read the status from.
+            var unreachable = new FtpClient($"ftp://127.0.0.1:{FreePort()}/", "user", "secret");
+            Assert.NotEqual("", unreachable.upload("Upload/a.jpg", typeof(FtpClientTests).Assembly.Location));
+            Assert.NotEqual("", unreachable.delete("Upload/old.jpg"));
+            Assert.Equal(new[] { "" }, unreachable.directoryListSimple("Upload"));
+        }
+
+        [Fact]
+        public void The_timestamp_of_a_remote_file_is_read_from_the_response()
+        {
+            using var server = new FtpStandIn("user", "secret");
+            var written = new System.DateTime(2025, 3, 4, 5, 6, 7, System.DateTimeKind.Utc);
+            File.SetLastWriteTimeUtc(server.Put("Upload/a.jpg", new byte[] { 1 }), written);
+            var client = new FtpClient($"ftp://{server.Address}/", "user", "secret");
+
+            Assert.Equal(written.ToLocalTime().ToString(), client.getFileCreatedDateTime("Upload/a.jpg"));
         }
     }
 }

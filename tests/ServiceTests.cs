@@ -43,7 +43,7 @@ namespace RalleLor.Profiler.FTPOS.Tests
             Assert.Contains("Profiler Lane Connected:" + device.Address + ", Status=Success", log);
         }
         [Fact]
-        public void LaneMode_uploads_each_file_under_its_LaneId_folder_and_deletes_it_on_the_device()
+        public void LaneMode_uploads_each_file_under_its_LaneId_folder_and_deletes_it_on_the_device_only_once_uploaded()
         {
             using var device = new FtpStandIn("device", "devpass");
             using var upload = new FtpStandIn("uploader", "uppass");
@@ -53,6 +53,9 @@ namespace RalleLor.Profiler.FTPOS.Tests
             string cOnDevice = device.Put("Tollxpert/Profiler/VehicleImage/13/c.jpg", c);
             string dottedOnDevice = device.Put("Tollxpert/Profiler/VehicleImage/x.jpg", dotted);
             string uploaded = upload.Root + "/Upload/Profiler/";
+            // The upload server refuses d.jpg, because a folder holds its name there.
+            string refusedOnDevice = device.Put("Tollxpert/Profiler/VehicleImage/12/d.jpg", b);
+            Directory.CreateDirectory(uploaded + "12/5/d.jpg");
 
             string drive = NewTempFolder() + "/";
             int service = StartService("--IsServer=0", "--Drive=" + drive, "--LaneId=5", "--TransferTime=1", "--UploadPath=Upload",
@@ -61,6 +64,8 @@ namespace RalleLor.Profiler.FTPOS.Tests
             try
             {
                 WaitUntil(() => !File.Exists(aOnDevice) && !File.Exists(bOnDevice) && !File.Exists(cOnDevice), "the device's files to be moved");
+                string refusedTry = "DownloadFile==" + drive + "TollXpert/Profiler/12/d.jpg--";
+                WaitUntil(() => ReadLogs(drive).Split(refusedTry).Length > 2, "the refused file to be tried again");
             }
             finally
             {
@@ -73,6 +78,7 @@ namespace RalleLor.Profiler.FTPOS.Tests
             Assert.Equal(a, File.ReadAllBytes(drive + "TollXpert/Profiler/12/a.jpg"));
             Assert.Equal(c, File.ReadAllBytes(drive + "TollXpert/Profiler/13/c.jpg"));
             Assert.Equal(dotted, File.ReadAllBytes(dottedOnDevice));
+            Assert.Equal(b, File.ReadAllBytes(refusedOnDevice));
         }
     }
 }

@@ -47,7 +47,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 // The local file is opened only after GetResponse succeeded, so a missing remote
                 // file leaves nothing on disk. FileMode.Create overwrites an existing local file
                 // of the same name.
-                FileStream outputStream = new FileStream(localFile, FileMode.Create);
+                using FileStream outputStream = new FileStream(localFile, FileMode.Create);
                 //缓冲
                 byte[] buffer = new byte[bufferSize];
                 int readCount = ftpStream.Read(buffer, 0, bufferSize);
@@ -81,8 +81,8 @@ namespace RalleLor.Profiler.FTPOS.Helper
         //方法，用于从本地上传文件到FTP服务器
         public string upload(string remoteFile, string localFile)
         {
-            // An empty string means no exception reached the handlers below. Otherwise it holds
-            // the server's status text for a WebException, or the exception message.
+            // An empty string means the whole file was sent. Otherwise it holds the server's
+            // status text for a WebException, or the exception message.
             string result = "";
             try
             {
@@ -101,7 +101,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 // up to this length.
                 ftpRequest.ContentLength = fileInfo.Length;
                 //打开一个文件流 (System.IO.FileStream) 去读上传的文件
-                FileStream fs = fileInfo.OpenRead();
+                using FileStream fs = fileInfo.OpenRead();
                 //把上传的文件写入流
                 ftpStream = ftpRequest.GetRequestStream();
                 //缓冲    
@@ -120,6 +120,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 catch(Exception except)
                 {
                     Console.WriteLine(except.ToString());
+                    result = except.Message;
                 }
 
                 //清理
@@ -129,7 +130,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                result = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             catch (Exception e)
             {
@@ -141,7 +142,8 @@ namespace RalleLor.Profiler.FTPOS.Helper
         //方法，用于从FTP服务器删除文件
         public string delete(string deleteFile)
         {
-            // Returns "" on success, else the server's status line. The path is relative to host.
+            // Returns "" on success, else the server's status line, or the error message when no
+            // server answered. The path is relative to host.
             string result = "";
             try
             {
@@ -160,7 +162,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                result = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             return result;
         }
@@ -187,7 +189,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                result = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             return result;
         }
@@ -213,7 +215,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                string result = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                string result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
         }
 
@@ -237,7 +239,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                result = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             return result;
         }
@@ -245,8 +247,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
         //方法，用于获取指定文件的文件创建时间
         public string getFileCreatedDateTime(string fileName)
         {
-            // Returns the text of the response stream. It is null if reading failed, and "" when
-            // the server refused the request.
+            // Returns the server's timestamp of the file, or "" when the request failed.
             try
             {
                 ftpRequest = (FtpWebRequest)FtpWebRequest.Create(host + fileName);
@@ -262,7 +263,8 @@ namespace RalleLor.Profiler.FTPOS.Helper
 
                 try
                 {
-                    fileInfo = ftpReader.ReadToEnd();
+                    // The server's answer is parsed into LastModified; the stream itself is empty.
+                    fileInfo = ftpResponse.LastModified.ToString();
                 }
                 catch (Exception exp)
                 {
@@ -276,7 +278,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                string result = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                string result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             return "";
         }
@@ -295,11 +297,11 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 ftpResponse = (FtpWebResponse)ftpRequest.GetResponse();
                 ftpStream = ftpResponse.GetResponseStream();
                 StreamReader ftpReader = new StreamReader(ftpStream);
-                string fileInfo = null;
+                // The size comes in the response's ContentLength. The stream is empty, so Peek is
+                // -1 and the loop below leaves this value.
+                string fileInfo = ftpResponse.ContentLength.ToString();
                 try
                 {
-                    // Peek is -1 on an empty response, which leaves fileInfo null. Otherwise the
-                    // single ReadToEnd consumes everything, so the loop ends after one pass.
                     while (ftpReader.Peek() != -1)
                     {
                         fileInfo = ftpReader.ReadToEnd();
@@ -318,7 +320,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                string result = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                string result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             return "";
         }
@@ -353,6 +355,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 }
                 catch (Exception exp)
                 {
+                    directoryRow = null;
                 }
                 ftpReader.Close();
                 ftpStream.Close();
@@ -372,7 +375,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                string exStr = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                string exStr = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             string[] downloadFiles;
             downloadFiles = new string[] { "" };
@@ -405,6 +408,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 }
                 catch (Exception exp)
                 {
+                    directoryRow = null;
                 }
                 ftpReader.Close();
                 ftpStream.Close();
@@ -424,7 +428,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                string exStr = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                string exStr = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             string[] downloadFiles;
             downloadFiles = new string[] { "" };
@@ -459,6 +463,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 catch (Exception exp)
                 {
                    Console.WriteLine(exp.ToString());
+                   directoryRow = null;
                 }
                 ftpReader.Close();
                 ftpStream.Close();
@@ -476,7 +481,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (WebException ex)
             {
-                string exStr = ((FtpWebResponse)ex.Response).StatusDescription.ToString();
+                string exStr = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             string[] downloadFiles;
             downloadFiles = new string[] { "" };

@@ -18,8 +18,9 @@ namespace RalleLor.Profiler.FTPOS.Helper
         static NHibernateHelper()
         {
             string connectionString = string.Format(ConfigHelper.Config.ServerConString, "<db-user>", "<db-password>");
-            // Any failure is dropped and sessionFactory stays null, as it also does for Oracle and
-            // Postgres. The methods below then throw when used, except CloseSessionFactory.
+            // A failure is thrown again, so each use of the class raises a TypeInitializationException
+            // that holds it. For Oracle and Postgres sessionFactory stays null, and the methods
+            // below then throw when used, except CloseSessionFactory.
             try
             {
             ConfigHelper.DbConnectionType var = ConfigHelper.Config.DbType;
@@ -59,7 +60,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch(Exception ex)
             {
-
+                throw;
             }
         }
 
