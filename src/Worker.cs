@@ -30,7 +30,7 @@ namespace RalleLor.Profiler.FTPOS
                 // fills, including IsServer and both FTP hosts.
                 SetVariableValue();
 
-                Common.WriteLog($"Profiler FTP Service...", true);
+                Common.WriteLog("Profiler FTP Service...", true);
 
                 // A missing IsServer key converts to 0, so lane mode is the default.
                 if (ConfigHelper.Config.IsServer == 0)
@@ -99,7 +99,7 @@ namespace RalleLor.Profiler.FTPOS
         public void DownloadFile()
         {
             List<string> objLaneIDList = new List<string>();
-            string[] TransDetailsDirectories = ftpClientDownload.directoryListSimple($"{"Tollxpert/Profiler/VehicleImage"}");
+            string[] TransDetailsDirectories = ftpClientDownload.directoryListSimple("Tollxpert/Profiler/VehicleImage");
             for (int i = 0; i < TransDetailsDirectories.Count(); i++)
             {
                 objLaneIDList.Add(TransDetailsDirectories[i]);
@@ -123,7 +123,7 @@ namespace RalleLor.Profiler.FTPOS
                     ErrorLogInFile("DownloadFile==Path created" + objUploadPath, false);
 
 
-                    string objPath = $"{"Tollxpert/Profiler/VehicleImage"}/{objLaneIDList[i].ToString()}";
+                    string objPath = $"Tollxpert/Profiler/VehicleImage/{objLaneIDList[i]}";
                     string[] TransDetailsDirectory = ftpClientDownload.directoryListFile(objPath);
                     for (int j = 0; j < TransDetailsDirectory.Count(); j++)
                     {
