@@ -113,10 +113,10 @@ namespace RalleLor.Profiler.FTPOS
                     // The local copy goes under Drive + TollXpert + Profiler + lane folder. For
                     // example, Drive "D:\" on Windows and folder "12" give
                     // D:\TollXpert\Profiler\12.
-                    string _ImageSavePath = @ConfigHelper.Config.Drive + "TollXpert" + ConfigHelper.Config.Seperator + "Profiler" + ConfigHelper.Config.Seperator + objLaneIDList[i].ToString();
+                    string _ImageSavePath = @ConfigHelper.Config.Drive + "TollXpert" + ConfigHelper.Config.Seperator + "Profiler" + ConfigHelper.Config.Seperator + objLaneIDList[i];
                     CreateDirectoryNew(_ImageSavePath);
 
-                    string objUploadPath = $"{ConfigHelper.Config.UploadPath}/Profiler/{objLaneIDList[i].ToString()}";
+                    string objUploadPath = $"{ConfigHelper.Config.UploadPath}/Profiler/{objLaneIDList[i]}";
                     // This runs on every pass, so it meets folders that already exist. The
                     // LaneId level is the one each upload below goes into.
                     CreateFolderOnFTP(objUploadPath + "/" + ConfigHelper.Config.LaneId);
@@ -127,7 +127,7 @@ namespace RalleLor.Profiler.FTPOS
                     string[] TransDetailsDirectory = ftpClientDownload.directoryListFile(objPath);
                     for (int j = 0; j < TransDetailsDirectory.Count(); j++)
                     {
-                        if (TransDetailsDirectory[j].ToString() != "" && IsPlainName(TransDetailsDirectory[j]))
+                        if (TransDetailsDirectory[j] != "" && IsPlainName(TransDetailsDirectory[j]))
                         {
                             try
                             {
@@ -255,7 +255,7 @@ namespace RalleLor.Profiler.FTPOS
             }
             catch (Exception error)
             {
-                ErrorLogInFile("SetVariableValue==" + error.Message.ToString(), false);
+                ErrorLogInFile("SetVariableValue==" + error.Message, false);
             }
         }
 

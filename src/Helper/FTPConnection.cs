@@ -39,7 +39,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (Exception ex)
             {
-                Common.WriteLog("FTPConnection:" + ex.Message.ToString(), false, 0);
+                Common.WriteLog("FTPConnection:" + ex.Message, false, 0);
             }
         }
         public  void VehicleImageUpload()
@@ -55,7 +55,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 }
                 catch (Exception ex)
                 {
-                    Common.WriteLog("VehicleImageUpload:" + ex.Message.ToString(), false, 0);
+                    Common.WriteLog("VehicleImageUpload:" + ex.Message, false, 0);
                 }
             }
         }
@@ -78,16 +78,16 @@ namespace RalleLor.Profiler.FTPOS.Helper
                     {
                       // Example: category "Car", lane "L1" and separator "\" give
                       // ...\Profiler\Car\L1.
-                      string  targetDir = ConfigHelper.Config.Drive + ConfigHelper.Config.UploadPath + ConfigHelper.Config.Seperator + "Profiler" + ConfigHelper.Config.Seperator + lstDir[j].ToString() + ConfigHelper.Config.Seperator + laneid;
-                    if (lstDir[j].ToString() != "")
+                      string  targetDir = ConfigHelper.Config.Drive + ConfigHelper.Config.UploadPath + ConfigHelper.Config.Seperator + "Profiler" + ConfigHelper.Config.Seperator + lstDir[j] + ConfigHelper.Config.Seperator + laneid;
+                    if (lstDir[j] != "")
                     {
                         CreateDirectory(targetDir);
                     }
-                    var dirCheck = "Belroto/Profiler/VehicleImage/" + lstDir[j].ToString(); ;
+                    var dirCheck = "Belroto/Profiler/VehicleImage/" + lstDir[j];
                     String[] streamFiles = ftpClientDownload.directoryListFile(dirCheck);
                     for (int n = 0; n < streamFiles.Count(); n++)
                     {
-                        if (streamFiles[n].ToString() != "")
+                        if (streamFiles[n] != "")
                         {
                             try
                             {
@@ -101,14 +101,14 @@ namespace RalleLor.Profiler.FTPOS.Helper
                                 }
                                 // The delete runs only after a complete download, so a failed copy
                                 // leaves the file on the server for the next pass.
-                                if (ftpClientDownload.download(dirCheck + "/" + streamFiles[n], localFile).Equals(true))
+                                if (ftpClientDownload.download(dirCheck + "/" + streamFiles[n], localFile))
                                 {
                                     ftpClientDownload.delete(dirCheck + "//" + streamFiles[n]);
                                 }
                             }
                             catch (Exception ex)
                             {
-                                Common.WriteLog("DownloadFile-2:" + ex.Message.ToString(), false, 0);
+                                Common.WriteLog("DownloadFile-2:" + ex.Message, false, 0);
                             }
                         }
                     }
@@ -118,7 +118,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (Exception ex)
             {
-                Common.WriteLog("DownloadFile-1:" + ex.Message.ToString(), false, 0);
+                Common.WriteLog("DownloadFile-1:" + ex.Message, false, 0);
             }
         }
         private static bool IsInsideFolder(string baseDir, string candidate)
