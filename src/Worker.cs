@@ -317,9 +317,8 @@ namespace RalleLor.Profiler.FTPOS
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var ss = ex.Message;
             }
         }
     }

@@ -85,9 +85,8 @@ namespace RalleLor.Profiler.FTPOS.Helper
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var ss = ex.Message;
             }
         }
     }

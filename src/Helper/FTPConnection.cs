@@ -157,8 +157,6 @@ namespace RalleLor.Profiler.FTPOS.Helper
             }
             catch (Exception ex)
             {
-                string strMessage = ex.Message;
-                var strCallingFunction = strMessage;
                 Common.WriteLog("CreateDirectory:" + ex.Message, false, 0);
             }
         }

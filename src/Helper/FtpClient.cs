@@ -213,9 +213,8 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 ftpResponse.Close();
                 ftpRequest = null;
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                string result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
         }
 
@@ -276,9 +275,8 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 ftpRequest = null;
                 return fileInfo;
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                string result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             return "";
         }
@@ -318,9 +316,8 @@ namespace RalleLor.Profiler.FTPOS.Helper
                 ftpRequest = null;
                 return fileInfo;
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                string result = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
             return "";
         }
@@ -330,7 +327,6 @@ namespace RalleLor.Profiler.FTPOS.Helper
         {
             // Returns the entry names and never null or an empty array. On any failure the result
             // is { "" }.
-            string result = "";
             try
             {
                 ftpRequest = (FtpWebRequest)FtpWebRequest.Create(host + directory);
@@ -373,13 +369,10 @@ namespace RalleLor.Profiler.FTPOS.Helper
                    Console.WriteLine(ex.ToString());
                 }
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                string exStr = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
-            string[] downloadFiles;
-            downloadFiles = new string[] { "" };
-            return downloadFiles;
+            return new string[] { "" };
         }
 
         //方法，用于获取指定文件夹当目录
@@ -387,7 +380,6 @@ namespace RalleLor.Profiler.FTPOS.Helper
         {
             // Same return contract as directoryListSimple. Entries come from splitting on "\r\n"
             // with empty ones removed, so there is no trailing blank.
-            string result = "";
             try
             {
                 ftpRequest = (FtpWebRequest)FtpWebRequest.Create(host + directory);
@@ -426,13 +418,10 @@ namespace RalleLor.Profiler.FTPOS.Helper
                    Console.WriteLine(ex.ToString());
                 }
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                string exStr = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
-            string[] downloadFiles;
-            downloadFiles = new string[] { "" };
-            return downloadFiles;
+            return new string[] { "" };
         }
 
         /// <summary>
@@ -479,13 +468,10 @@ namespace RalleLor.Profiler.FTPOS.Helper
                    Console.WriteLine(ex.ToString());
                 }
             }
-            catch (WebException ex)
+            catch (WebException)
             {
-                string exStr = ((FtpWebResponse)ex.Response)?.StatusDescription ?? ex.Message;
             }
-            string[] downloadFiles;
-            downloadFiles = new string[] { "" };
-            return downloadFiles;
+            return new string[] { "" };
         }
 
     }

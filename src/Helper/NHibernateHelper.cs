@@ -93,8 +93,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
         /// </summary>
         public static ISession OpenSession()
         {
-            ISession session = GetCurrentSession();
-            return session;
+            return GetCurrentSession();
         }
     }
 }
