@@ -54,12 +54,12 @@ namespace RalleLor.Profiler.FTPOS
                     // Rows whose DefaultValue1 is empty are skipped below. Otherwise DefaultValue1
                     // is passed as the profiler address and TollLaneID as the lane.
                     DataTable _dt = Logic.GetDataTableByQuery("select TollLaneID,Description,DefaultValue1 from mlaneconfigurationdtl where LaneConfigDtlID=140 and Active=1", 0);
-                    foreach (DataRow dt in _dt.Rows)
+                    foreach (DataRow dr in _dt.Rows)
                     {
-                        if (dt["DefaultValue1"].ToString() != "")
+                        if (dr["DefaultValue1"].ToString() != "")
                         {
-                            Common.WriteLog($"Profiler Get Lane...{dt["DefaultValue1"].ToString()}", true);
-                            FTPConnection _ftpConnection = new FTPConnection(dt["DefaultValue1"].ToString(), "admin", "admin", dt["TollLaneID"].ToString());
+                            Common.WriteLog($"Profiler Get Lane...{dr["DefaultValue1"].ToString()}", true);
+                            FTPConnection _ftpConnection = new FTPConnection(dr["DefaultValue1"].ToString(), "admin", "admin", dr["TollLaneID"].ToString());
                         }
                     }
                 }

@@ -17,11 +17,11 @@ namespace RalleLor.Profiler.FTPOS.Helper
         public static DataTable GetDataTableByQuery(string query, int type = 0)
         {
             DataTable dt = new DataTable();
-            ConfigHelper.DbConnectionType var = ConfigHelper.Config.DbType;
-            if (var == ConfigHelper.DbConnectionType.SqlServer)
+            ConfigHelper.DbConnectionType dbType = ConfigHelper.Config.DbType;
+            if (dbType == ConfigHelper.DbConnectionType.SqlServer)
             {
             }
-            else if (var == ConfigHelper.DbConnectionType.MySql)
+            else if (dbType == ConfigHelper.DbConnectionType.MySql)
             {
                 dt = MySqlHelperDAL.GetDataTableByQuery(query, type);
             }
@@ -39,11 +39,11 @@ namespace RalleLor.Profiler.FTPOS.Helper
             DataSet ds = new DataSet();
             try
             {
-                ConfigHelper.DbConnectionType var = ConfigHelper.Config.DbType;
-                if (var == ConfigHelper.DbConnectionType.SqlServer)
+                ConfigHelper.DbConnectionType dbType = ConfigHelper.Config.DbType;
+                if (dbType == ConfigHelper.DbConnectionType.SqlServer)
                 {
                 }
-                else if (var == ConfigHelper.DbConnectionType.MySql)
+                else if (dbType == ConfigHelper.DbConnectionType.MySql)
                 {
                     ds = MySqlHelperDAL.GetDataTableByProcedure(prams, ProcedureName, type);
                 }
@@ -68,11 +68,11 @@ namespace RalleLor.Profiler.FTPOS.Helper
 
             try
             {
-                ConfigHelper.DbConnectionType var = ConfigHelper.Config.DbType;
-                if (var == ConfigHelper.DbConnectionType.SqlServer)
+                ConfigHelper.DbConnectionType dbType = ConfigHelper.Config.DbType;
+                if (dbType == ConfigHelper.DbConnectionType.SqlServer)
                 {
                 }
-                else if (var == ConfigHelper.DbConnectionType.MySql)
+                else if (dbType == ConfigHelper.DbConnectionType.MySql)
                 {
                     retvalue = MySqlHelperDAL.ExecuteProcedure(prams, ProcedureName, type);
                 }
@@ -93,11 +93,11 @@ namespace RalleLor.Profiler.FTPOS.Helper
 
             try
             {
-                ConfigHelper.DbConnectionType var = ConfigHelper.Config.DbType;
-                if (var == ConfigHelper.DbConnectionType.SqlServer)
+                ConfigHelper.DbConnectionType dbType = ConfigHelper.Config.DbType;
+                if (dbType == ConfigHelper.DbConnectionType.SqlServer)
                 {
                 }
-                else if (var == ConfigHelper.DbConnectionType.MySql)
+                else if (dbType == ConfigHelper.DbConnectionType.MySql)
                 {
                     retvalue = MySqlHelperDAL.ExecuteIUQuery(Query, type);
                 }

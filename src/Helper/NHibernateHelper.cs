@@ -23,8 +23,8 @@ namespace RalleLor.Profiler.FTPOS.Helper
             // below then throw when used, except CloseSessionFactory.
             try
             {
-            ConfigHelper.DbConnectionType var = ConfigHelper.Config.DbType;
-            if (var == ConfigHelper.DbConnectionType.SqlServer)
+            ConfigHelper.DbConnectionType dbType = ConfigHelper.Config.DbType;
+            if (dbType == ConfigHelper.DbConnectionType.SqlServer)
             {
                 // This branch uses ServerConString unformatted and maps no classes.
                 sessionFactory = Fluently.Configure()
@@ -40,7 +40,7 @@ namespace RalleLor.Profiler.FTPOS.Helper
                     })
                     .BuildSessionFactory();
             }
-            else if (var == ConfigHelper.DbConnectionType.MySql)
+            else if (dbType == ConfigHelper.DbConnectionType.MySql)
             {
                 sessionFactory = Fluently.Configure()
                     .Database(MySQLConfiguration.Standard.ConnectionString(connectionString))
@@ -51,10 +51,10 @@ namespace RalleLor.Profiler.FTPOS.Helper
                     })
                     .BuildSessionFactory();
             }
-            else if (var == ConfigHelper.DbConnectionType.Oracle)
+            else if (dbType == ConfigHelper.DbConnectionType.Oracle)
             {
             }
-            else if (var == ConfigHelper.DbConnectionType.Postgres)
+            else if (dbType == ConfigHelper.DbConnectionType.Postgres)
             {
             }
             }
